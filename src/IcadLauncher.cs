@@ -67,21 +67,22 @@ namespace IcadFileLauncher
                 //此処のブロックは通らない。
                 SxSys.init(3999);
                 // アクティブなウィンドウがあるか確認
-                bool dim = false;
+                bool createdDummy = false;
                 SxWindow Win = SxWindow.getActive();
 
                 if (updated)
                 {
 
                     // The refresh command needs an active window. A dummy is created only when
-                    // none exists, and dim records this so that only the dummy is deleted later.
+                    // none exists, and createdDummy records this so that only the dummy is deleted
+                    // later.
                     if (Win == null)
                     {
                         // ウィンドウが無い場合だけダミーを作る
                         command = ";NEW;CLR,NOPD";
                         SxSys.command(command, true);
                         Win = SxWindow.getActive();
-                        dim = true;
+                        createdDummy = true;
                         _logger.Write("ダミーウィンドウを作成");
                     }
 
@@ -124,9 +125,9 @@ namespace IcadFileLauncher
                     _logger.Write("すでに開かれている図面のため、該当図面をアクティブ化");
                 }
 
-                // dim is true only when the dummy was created above, so a window the user already
-                // had is never deleted.
-                if (dim) { Win.delete(); _logger.Write("ダミーウィンドウを削除"); }
+                // createdDummy is true only when the dummy was created above, so a window the
+                // user already had is never deleted.
+                if (createdDummy) { Win.delete(); _logger.Write("ダミーウィンドウを削除"); }
 
                 //フォルダ色付けの際、未解決のパーツがあればiCADのコマンド一発で中間ファイルを作成して
                 //パーツを再読込させて文字やパーツを正しく表示させる。
