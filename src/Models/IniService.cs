@@ -32,7 +32,7 @@ namespace IcadFileLauncher.Models
 
             var lines = File.ReadAllLines(_iniPath, Encoding.GetEncoding("shift_jis"));
 
-            _logger.Write("LineCount: " + lines.Length.ToString());
+            _logger.Write("LineCount: " + lines.Length);
 
             SeihinRule currentRule = null;
             bool isRuleSection = false;
@@ -104,7 +104,7 @@ namespace IcadFileLauncher.Models
                     if (int.TryParse(value, out int val))
                     {
                         settings.AppendMode = val;
-                        _logger.Write("AppendMode: " + val.ToString());
+                        _logger.Write("AppendMode: " + val);
                     }
                     else
                     {
@@ -144,7 +144,7 @@ namespace IcadFileLauncher.Models
 
             }
 
-            _logger.Write("Total Rules Loaded: " + settings.Rules.Count.ToString());
+            _logger.Write("Total Rules Loaded: " + settings.Rules.Count);
             _logger.Write("==== IniService.Load END ====");
 
             return settings;
