@@ -2,7 +2,6 @@ using IWshRuntimeLibrary;
 using System;
 using System.IO;
 using System.Windows.Forms;
-using IcadFileLauncher;
 
 namespace IcadFileLauncher
 {

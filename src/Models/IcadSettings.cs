@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using IcadFileLauncher;
 
 namespace IcadFileLauncher.Models
 {

@@ -1,4 +1,3 @@
-using IcadFileLauncher.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
